@@ -8,7 +8,6 @@ public class SpawnTests
 {
     static EnemyParent[] Copies => Object.FindObjectsOfType<EnemyParent>();
     static Vector3 Body(EnemyParent p) => p.Enemy.Rigidbody.transform.position;
-    static int Count(string line) => Host.Log.ToString().Split(line).Length - 1;
 
     [Fact]
     public void TheBonusCopySpawnsOncePerLevelAwayFromThePlayers()
@@ -20,7 +19,7 @@ public class SpawnTests
         Assert.Empty(Copies);
         Engine.Run(1.5f);
         var copy = Copies.Single();
-        Assert.Equal(1, Count("Bonus copy spawned at"));
+        Assert.Equal(1, Host.Count("Bonus copy spawned at"));
         Assert.True(Vector3.Distance(Body(copy), me.transform.position) >= Plugin.MinPlayerDistance);
 
         Object.Destroy(LevelGenerator.Instance.gameObject);
@@ -28,7 +27,7 @@ public class SpawnTests
         Engine.Frame();
         Game.GenerateLevel(true, false);
         Engine.Run(5f);
-        Assert.Equal(2, Count("Bonus copy spawned at"));
+        Assert.Equal(2, Host.Count("Bonus copy spawned at"));
     }
 
     [Theory]
@@ -44,7 +43,7 @@ public class SpawnTests
         Game.AddPlayer("Alex", new Vector3(0f, 0f, -20f), true);
         Game.GenerateLevel(isLevel, drawn);
         Engine.Run(6f);
-        Assert.Equal(0, Count("Bonus copy spawned at"));
+        Assert.Equal(0, Host.Count("Bonus copy spawned at"));
         Assert.Equal(drawn ? 1 : 0, Copies.Length);
     }
 
@@ -66,7 +65,7 @@ public class SpawnTests
         me.transform.rotation = Quaternion.LookRotation(Vector3.right);
         Press();
         Press();
-        Assert.Equal(1, Count("[Debug] Traqueur brought to"));
+        Assert.Equal(1, Host.Count("[Debug] Traqueur brought to"));
         Assert.Same(copy, Copies.Single());
         Assert.True(Vector3.Distance(new Vector3(9f, 0.1f, 0f), copy.Enemy.transform.position) < 0.1f);
         Assert.Equal(TraqueurAI.State.Spawn, copy.GetComponentInChildren<TraqueurAI>().state);
@@ -79,12 +78,12 @@ public class SpawnTests
         Engine.Run(1f);
         Game.InLevel = false;
         Press();
-        Assert.Equal(1, Count("[Debug] Spawn key only works inside a level."));
+        Assert.Equal(1, Host.Count("[Debug] Spawn key only works inside a level."));
         Engine.Run(1f);
         PhotonNetwork.InRoom = true;
         PhotonNetwork.IsMasterClient = false;
         Press();
-        Assert.Equal(1, Count("[Debug] Only the host can spawn the Traqueur."));
+        Assert.Equal(1, Host.Count("[Debug] Only the host can spawn the Traqueur."));
         Engine.Run(1f);
         Plugin.CfgDebugSpawn.Value = false;
         string before = Host.Log.ToString();
