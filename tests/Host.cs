@@ -20,6 +20,7 @@ internal static class Host
     internal static Plugin Load(string cfg = null)
     {
         Game.Reset();
+        UnityEngine.Random.InitState(1);
         Console.SetOut(Log);
         Log.GetStringBuilder().Clear();
         Paths.ConfigPath = Directory.CreateTempSubdirectory().FullName;

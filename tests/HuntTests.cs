@@ -49,8 +49,8 @@ public class HuntTests
         Vector3 halted = ai.transform.position;
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Scan, 1.6f));
         Assert.True(light.intensity > calm + 0.2f);
-        Assert.True(Played("click") - clicks > 5);
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Patrol, 2.1f));
+        Assert.True(Played("click") - clicks > 15);
         Assert.True(Vector3.Distance(halted, ai.transform.position) < 0.1f);
         Assert.InRange(Time.time - Host.Started, 8.4f, 8.6f);
     }
