@@ -16,6 +16,8 @@ Game.GenerateLevel();
 float turn = 0f;
 Engine.Run(120f, () =>
 {
+    // A host with [Debug] EnableSpawnKey on would try the spawn key once.
+    if (Time.time > 6f && Time.time - Time.deltaTime <= 6f) Input.Press(KeyCode.F5);
     var monster = UnityEngine.Object.FindObjectsOfType<TraqueurAI>().FirstOrDefault();
     if (!monster || me.tumble.isTumbling || me.isDisabled) return;
     Vector3 to = monster.transform.position - me.transform.position;

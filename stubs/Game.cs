@@ -134,15 +134,15 @@ public class EnemyRigidbody : MonoBehaviour
     public float customGravity;
     public float positionSpeedIdle = 1f, positionSpeedChase = 1f, distanceWarpIdle, distanceWarpChase;
     public float rotationSpeedIdle = 1f, rotationSpeedChase = 1f;
-    private float followDisabled, warpDisabled;
+    public float warpDisabled;
+    private float followDisabled;
 
     public void DisableFollowPosition(float time, float resetSpeed) => followDisabled = Mathf.Max(followDisabled, time);
-    public void WarpDisable(float time) => warpDisabled = Mathf.Max(warpDisabled, time);
+    public void WarpDisable(float time) => warpDisabled = time;
 
     private void FixedUpdate()
     {
         float dt = Time.fixedDeltaTime;
-        warpDisabled -= dt;
         if ((followDisabled -= dt) > 0f || rb.isKinematic) return;
         Vector3 d = followTarget.position - rb.position;
         Vector3 v = new Vector3(d.x, 0f, d.z) * positionSpeedChase;

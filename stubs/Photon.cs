@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient }
+    public enum RpcTarget { All, Others }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute { }
@@ -31,7 +31,6 @@ namespace Photon.Pun
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
             if (target == RpcTarget.Others) return;
-            if (target == RpcTarget.MasterClient && !PhotonNetwork.IsMasterClient) return;
             foreach (var b in GetComponents<MonoBehaviour>())
             {
                 var m = b.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
