@@ -5,7 +5,6 @@ using Xunit;
 
 public class CounterplayTests
 {
-    static int Played(string clip) => AudioSource.Played.Count(c => c.name.StartsWith(clip));
     static Enemy EnemyOf(TraqueurAI ai) => ai.GetComponent<Enemy>();
     static Transform Orb => Object.FindObjectsOfType<Transform>().SingleOrDefault(t => t.name.StartsWith("Enemy Orb"));
 
@@ -38,7 +37,7 @@ public class CounterplayTests
         Assert.Equal(stuns, ai.state == TraqueurAI.State.Stunned);
         Assert.Equal(stuns ? 1 : 0, Host.Count("Heavy hit while pinning (Crate, "));
         if (!stuns) return;
-        Assert.Equal(1, Played("stun"));
+        Assert.Equal(1, Host.Played("stun"));
         Engine.Run(0.7f);
         Assert.False(me.tumble.isTumbling);
         Assert.False(Host.RunUntil(ai, TraqueurAI.State.Patrol, 2.7f));
@@ -67,7 +66,7 @@ public class CounterplayTests
         Assert.Single(body.playerGrabbing);
         Engine.Run(0.1f);
         Assert.Empty(body.playerGrabbing);
-        Assert.Equal(1, Played("hiss"));
+        Assert.Equal(1, Host.Played("hiss"));
 
         EnemyOf(ai).StateStunned.Set(2f);
         me.physGrabber.Grab(body);
@@ -81,10 +80,10 @@ public class CounterplayTests
         var (me, ai) = Host.Pinned(Host.Quick + "[Spawn]\nDifficultyTier = 1\n");
         var health = EnemyOf(ai).Health;
         health.Hurt(100, Vector3.zero);
-        Assert.Equal(1, Played("hurt"));
+        Assert.Equal(1, Host.Played("hurt"));
         Vector3 at = Host.Body(ai);
         health.Hurt(1000, Vector3.zero);
-        Assert.Equal(1, Played("death"));
+        Assert.Equal(1, Host.Played("death"));
         Assert.All(ai.transform.parent.parent.GetComponentsInChildren<ParticleSystem>(true), p => Assert.Equal(1, p.played));
         Assert.False(EnemyOf(ai).EnemyParent.Spawned);
         Assert.Equal("Enemy Orb Small", Orb.name);

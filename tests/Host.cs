@@ -31,6 +31,9 @@ internal static class Host
 
     internal static int Count(string line) => Log.ToString().Split(line).Length - 1;
 
+    /// <summary>How many times a clip whose name starts with <paramref name="clip"/> was played.</summary>
+    internal static int Played(string clip) => AudioSource.Played.Count(c => c.name.StartsWith(clip));
+
     /// <summary>The plug-in over <paramref name="cfg"/>, a plain level, and the local player Alex at <paramref name="at"/>.</summary>
     internal static PlayerAvatar Level(string cfg, Vector3 at)
     {
@@ -66,12 +69,20 @@ internal static class Host
     internal static void Pace(PlayerAvatar p, Vector3 velocity) =>
         p.transform.position += velocity * (Time.time % 2f < 1f ? Time.deltaTime : -Time.deltaTime);
 
-    /// <summary>A copy 5 m from Alex, who runs until it crouches: it pounces and pins him.</summary>
-    internal static (PlayerAvatar me, TraqueurAI ai) Pinned(string cfg = Quick)
+    /// <summary>A copy 5 m from Alex, who runs until it hears him and crouches to pounce; then he stands still.</summary>
+    internal static (PlayerAvatar me, TraqueurAI ai) Crouching(string cfg = Quick)
     {
         var me = Level(cfg, new Vector3(-13f, 0f, 5f));
         var ai = Copy(new Vector3(-13f, 0f, 0f));
-        Assert.True(RunUntil(ai, TraqueurAI.State.Pin, 7f, () => { if (ai.state < TraqueurAI.State.Crouch) Pace(me, Vector3.right * 3f); }));
+        Assert.True(RunUntil(ai, TraqueurAI.State.Crouch, 6f, () => Pace(me, Vector3.right * 3f)));
+        return (me, ai);
+    }
+
+    /// <summary>The crouching copy pounces on Alex and pins him.</summary>
+    internal static (PlayerAvatar me, TraqueurAI ai) Pinned(string cfg = Quick)
+    {
+        var (me, ai) = Crouching(cfg);
+        Assert.True(RunUntil(ai, TraqueurAI.State.Pin, 2f));
         return (me, ai);
     }
 

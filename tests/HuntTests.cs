@@ -6,7 +6,6 @@ using Xunit;
 
 public class HuntTests
 {
-    static int Played(string clip) => AudioSource.Played.Count(c => c.name.StartsWith(clip));
 
     [Fact]
     public void ItPatrolsAtPatrolSpeedTowardThePlayersAndIsAnimated()
@@ -33,7 +32,7 @@ public class HuntTests
         var block = new MaterialPropertyBlock();
         pit.GetPropertyBlock(block, System.Array.IndexOf(pit.sharedMaterials, Kit.Materials[PrefabBuilder.M_PIT]));
         Assert.True(block.GetColor("_EmissionColor").r > 0f);
-        Assert.True(Played("step") > 0 && Played("click") > 0);
+        Assert.True(Host.Played("step") > 0 && Host.Played("click") > 0);
     }
 
     [Fact]
@@ -45,12 +44,12 @@ public class HuntTests
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Warn, 5.1f));
         Assert.InRange(Time.time - Host.Started, 4.9f, 5.1f);
         float calm = light.intensity;
-        int clicks = Played("click");
+        int clicks = Host.Played("click");
         Vector3 halted = ai.transform.position;
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Scan, 1.6f));
         Assert.True(light.intensity > calm + 0.2f);
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Patrol, 2.1f));
-        Assert.True(Played("click") - clicks > 15);
+        Assert.True(Host.Played("click") - clicks > 15);
         Assert.True(Vector3.Distance(halted, ai.transform.position) < 0.1f);
         Assert.InRange(Time.time - Host.Started, 8.4f, 8.6f);
     }
@@ -91,7 +90,7 @@ public class HuntTests
         Assert.Equal(held ? 0 : 1, Host.Count("Heard an object: Crate"));
         if (held) return;
         Assert.False(Host.RunUntil(ai, TraqueurAI.State.Patrol, 3.9f));
-        Assert.Equal(1, Played("sniff"));
+        Assert.Equal(1, Host.Played("sniff"));
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Patrol, 0.2f));
     }
 
@@ -114,22 +113,20 @@ public class HuntTests
     [InlineData(true)]
     public void APounceOnItsPreyPinsAndBitesItThenSparesIt(bool multiplayer)
     {
-        var me = Host.Level(Host.Quick, new Vector3(-13f, 0f, 5f));
+        var (me, ai) = Host.Crouching();
         PhotonNetwork.InRoom = multiplayer;
-        var ai = Host.Copy(new Vector3(-13f, 0f, 0f));
-        Assert.True(Host.RunUntil(ai, TraqueurAI.State.Crouch, 6f, () => Host.Pace(me, Vector3.right * 3f)));
-        Assert.Equal(1, Played("hiss"));
+        Assert.Equal(1, Host.Played("hiss"));
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Leap, 0.3f));
-        Assert.Equal(1, Played("screech"));
+        Assert.Equal(1, Host.Played("screech"));
         float top = 0f;
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Pin, 2f, () => top = Mathf.Max(top, Host.Body(ai).y)));
         Assert.True(top > 0.9f);
         Assert.Contains("Pinned Alex", Host.Log.ToString());
         Assert.True(me.tumble.isTumbling);
-        Assert.Equal(1, Played("land"));
+        Assert.Equal(1, Host.Played("land"));
 
         Engine.Run(0.35f);
-        Assert.Equal((60, 1, 1), (me.playerHealth.health, Host.Count("Bit Alex (40)."), Played("bite")));
+        Assert.Equal((60, 1, 1), (me.playerHealth.health, Host.Count("Bit Alex (40)."), Host.Played("bite")));
         Assert.True(me.physGrabber.specialGrabPowersDisabled > 0f);
         Assert.False(Host.RunUntil(ai, TraqueurAI.State.Patrol, 2.1f));
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Patrol, 0.1f));
@@ -143,9 +140,7 @@ public class HuntTests
     [Fact]
     public void ALeapIsCappedAtPounceRangeAndOneThatMissesEndsInASniff()
     {
-        var me = Host.Level(Host.Quick, new Vector3(-13f, 0f, 5f));
-        var ai = Host.Copy(new Vector3(-13f, 0f, 0f));
-        Assert.True(Host.RunUntil(ai, TraqueurAI.State.Crouch, 6f, () => Host.Pace(me, Vector3.right * 3f)));
+        var (me, ai) = Host.Crouching();
         Vector3 from = Host.Body(ai);
         me.transform.position = from + new Vector3(0f, -0.34f, 12f);
         Assert.True(Host.RunUntil(ai, TraqueurAI.State.Sniff, 2f));
