@@ -420,7 +420,7 @@ namespace Traqueur
                 if (!o || !o.rb || o.rb.isKinematic || !o.gameObject.activeInHierarchy) continue;
                 if (o.playerGrabbing.Count > 0) continue;
                 if (o.GetComponent<PlayerTumble>()) continue;
-                if (o.GetComponentInParent<Enemy>()) continue;
+                if (o.GetComponentInParent<EnemyRigidbody>()) continue;
                 if (o.rb.linearVelocity.magnitude < Plugin.CfgObjectSpeed.Value) continue;
                 float d = Vector3.Distance(o.midPoint, head);
                 if (d < objD) { objD = d; clap = o; }

@@ -95,6 +95,24 @@ public class HuntTests
     }
 
     [Fact]
+    public void ItDoesNotHearTheBodyOfAnotherCopyOrItsOwnMovingFast()
+    {
+        Host.Level(Host.Quick, new Vector3(-20f, 0f, -20f));
+        var ai = Host.Copy(new Vector3(-13f, 0f, 0f));
+        var other = Host.Copy(new Vector3(-13f, 0f, 5f));
+        Assert.True(Host.RunUntil(ai, TraqueurAI.State.Scan, 4.1f));
+        Engine.Run(0.5f);
+        foreach (var copy in new[] { other, ai })
+        {
+            var body = copy.transform.parent.Find("Rigidbody");
+            body.GetComponent<EnemyRigidbody>().DisableFollowPosition(0.4f, 0f);
+            body.GetComponent<Rigidbody>().linearVelocity = new Vector3(5f, 0f, 0f);
+            Engine.Run(0.4f);
+        }
+        Assert.Equal((0, 0), (Host.Count("Heard an object"), Host.Count("-> Crouch")));
+    }
+
+    [Fact]
     public void ItRushesAtRushSpeedToWhatItHeardBeyondPounceRangeThenListensAgain()
     {
         var me = Host.Level(Host.Quick, new Vector3(-13f, 0f, 11f));
