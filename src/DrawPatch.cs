@@ -5,7 +5,7 @@ namespace Traqueur
 {
     /// <summary>
     /// PoolWeight 0 means "never drawn": the game's monster draw is handed its tier's list without the Traqueur's
-    /// setup. The rarity preset cannot say it, as REPOLib draws a chance of 0 like any other.
+    /// setup. The rarity preset cannot say it, as Plugin.Register floors its chance at 1.
     /// </summary>
     [HarmonyPatch(typeof(EnemyDirector), nameof(EnemyDirector.PickEnemies))]
     internal static class DrawPatch

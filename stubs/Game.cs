@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;
 
-public enum EnemyType { VeryLight, Light, Medium, Heavy, VeryHeavy }
+public enum EnemyType { Heavy }
 
 public class Enemy : MonoBehaviour
 {
@@ -82,7 +82,7 @@ public class EnemyParent : MonoBehaviour
 
 public class EnemySetup : ScriptableObject
 {
-    public enum Status { PreSetup, Setup }
+    public enum Status { PreSetup }
     public Status status;
     public List<PrefabRef> spawnObjects;
     public bool levelsCompletedCondition;

@@ -19,7 +19,7 @@ namespace UnityEngine.AI
 
         /// <summary>The walkable faces: the tops of the boxes that no body carries.</summary>
         private static IEnumerable<(Vector3 min, Vector3 max)> Faces =>
-            Physics.Colliders.Where(c => !c.isTrigger && !c.attachedRigidbody).Select(c => c.Box);
+            Physics.Colliders.Where(c => !c.attachedRigidbody).Select(c => c.Box);
 
         private static Vector3 Nearest((Vector3 min, Vector3 max) f, Vector3 p) =>
             new Vector3(Mathf.Clamp(p.x, f.min.x, f.max.x), f.max.y, Mathf.Clamp(p.z, f.min.z, f.max.z));

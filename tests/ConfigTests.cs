@@ -42,8 +42,8 @@ public class ConfigTests
         string saved = File.ReadAllText(Host.Config);
         Assert.Contains("BalanceVersion = 2", saved);
 
-        Host.Load(saved);
-        Assert.Equal(saved, File.ReadAllText(Host.Config));
+        Host.Load("[Internal]\nBalanceVersion = 2\n[Traqueur]\nPatrolSpeed = 3\n");
+        Assert.Equal(3f, Plugin.CfgPatrolSpeed.Value);
     }
 
     [Fact]

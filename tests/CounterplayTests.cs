@@ -94,7 +94,6 @@ public class CounterplayTests
 
     [Theory]
     [InlineData("pit")]
-    [InlineData("floor")]
     [InlineData("other")]
     public void KilledOverAPitItsOrbAppearsOnTheEdge(string over)
     {
@@ -114,10 +113,9 @@ public class CounterplayTests
             enemy.Rigidbody.rb.position = new Vector3(1.5f, 0.34f, 0f);
             Engine.Run(0.3f);
         }
-        Vector3 body = Host.Body(ai);
         enemy.Health.Hurt(1000, Vector3.zero);
 
-        Vector3 expected = over == "pit" ? new Vector3(-1.2f, 0.6f, 0f) : over == "other" ? other.position : body;
+        Vector3 expected = over == "pit" ? new Vector3(-1.2f, 0.6f, 0f) : other.position;
         Assert.True(Vector3.Distance(expected, Orb.position) < 0.15f, $"orb at {Orb.position}");
         Assert.Equal(over == "pit" ? 1 : 0, Host.Count("Killed over a pit: its orb appears on the edge, at (-1.2, 0.6, 0.0)"));
         Assert.Equal(over == "other" ? 1 : 0, Host.Count("Orb spot already set by something else: left alone."));

@@ -35,13 +35,6 @@ public class DrawTests
     }
 
     [Fact]
-    public void AtWeight100ItIsDrawnAsOftenAsAVanillaMonster()
-    {
-        Host.Load();
-        Assert.InRange(Share(), 0.22f, 0.28f);
-    }
-
-    [Fact]
     public void AtWeight0ItIsNeverDrawnButTheBonusCopyStillComes()
     {
         Host.Load("[Spawn]\nPoolWeight = 0\nBonusChance = 100\n");

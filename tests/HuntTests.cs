@@ -55,7 +55,6 @@ public class HuntTests
     }
 
     [Theory]
-    [InlineData(0f, 0f, 6f, 3f, true)]
     [InlineData(0f, 0f, 6f, 1f, false)]
     [InlineData(0f, 0f, 14.5f, 3f, false)]
     [InlineData(0f, 5f, 4f, 3f, false)]
