@@ -189,6 +189,7 @@ namespace Traqueur
 
             var preset = ScriptableObject.CreateInstance<RarityPreset>();
             preset.name = "Traqueur Rarity";
+            // At least 1 here: a weight of 0 is kept out of the draw by DrawPatch.
             preset.chance = Mathf.Max(1f, CfgPoolWeight.Value);
             preset.hideFlags = HideFlags.DontUnloadUnusedAsset;
             Setup.rarityPreset = preset;
