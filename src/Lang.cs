@@ -68,11 +68,11 @@ namespace Traqueur
                 {
                     // Unity's bool conversion skips destroyed instances that are still in the
                     // list.
-                    if (!(bool)ai) continue;
+                    if (!ai) continue;
                     // Passing true also finds an EnemyParent on an inactive object.
-                    var parent = ((Component)ai).GetComponentInParent<EnemyParent>(true);
+                    var parent = ai.GetComponentInParent<EnemyParent>(true);
                     // Assigns only on change, so an unchanged name is not rewritten every tick.
-                    if ((bool)parent && parent.enemyName != name) parent.enemyName = name;
+                    if (parent && parent.enemyName != name) parent.enemyName = name;
                 }
             }
             catch (Exception) { }

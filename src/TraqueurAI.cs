@@ -13,7 +13,7 @@ namespace Traqueur
     // ---------------------------------------------------------------------
     public class TraqueurAI : MonoBehaviour, IHeavyHit
     {
-        internal static readonly System.Collections.Generic.List<TraqueurAI> All = new System.Collections.Generic.List<TraqueurAI>();
+        internal static readonly List<TraqueurAI> All = new List<TraqueurAI>();
 
         internal static float SkipTeleportUntil;
 
@@ -98,7 +98,7 @@ namespace Traqueur
                 {
                     var mats = r.sharedMaterials;
                     for (int i = 0; i < mats.Length; i++)
-                        if (mats[i] == Kit.Materials[2]) pits.Add((r, i));
+                        if (mats[i] == Kit.Materials[PrefabBuilder.M_PIT]) pits.Add((r, i));
                 }
                 pitLight = model.GetComponentInChildren<Light>(true);
             }
@@ -125,10 +125,10 @@ namespace Traqueur
                 selfMask |= 1 << col.gameObject.layer;
             // Our own collider layers are removed, except Default, so walls on Default still
             // block. Players, grab objects and enemies never hide a sound.
-            losMask = (int)SemiFunc.LayerMaskGetVisionObstruct() & ~(selfMask & ~LayerMask.GetMask("Default"))
+            losMask = SemiFunc.LayerMaskGetVisionObstruct() & ~(selfMask & ~LayerMask.GetMask("Default"))
                       & ~LayerMask.GetMask("Player", "PhysGrabObject", "Enemy");
 
-            ready = model && erb && J.Count >= 15;
+            ready = model && erb && J.Count >= ModelLayout.Parts.Length;
             if (!ready) Plugin.Log.LogError("TraqueurAI: hierarchy incomplete, behaviour disabled.");
             All.Add(this);
         }
@@ -883,8 +883,7 @@ namespace Traqueur
                     // Coil down before the leap.
                     walkAmtTarget = 2.4f;
                     clickRate = 0f;
-                    float coil = U.Smooth(0f, 0.25f, stateTime);
-                    squash = coil;
+                    squash = U.Smooth(0f, 0.25f, stateTime);
                     headPitch = 0f;
                     headYawT = 0f;
                     mandamt = 30f;
