@@ -25,13 +25,13 @@ namespace Traqueur
 
         /// <summary>
         /// A new material on the Standard shader. Emission is turned on only when it is not black;
-        /// x is the alpha of the base colour.
+        /// alpha is the base colour's.
         /// </summary>
-        internal static Material Mat(string name, float smoothness, float metallic, Color emission, float x)
+        internal static Material Mat(string name, float smoothness, float metallic, Color emission, float alpha)
         {
             var m = new Material(shader);
             m.name = name;
-            m.color = new Color(1f, 1f, 1f, x);
+            m.color = new Color(1f, 1f, 1f, alpha);
             m.SetFloat("_Glossiness", smoothness);
             m.SetFloat("_Metallic", metallic);
             if (emission.r != 0f || emission.g != 0f || emission.b != 0f)

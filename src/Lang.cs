@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -37,7 +38,7 @@ namespace Traqueur
         {
             // "Auto" comes first, then every code. The list validator only accepts these values,
             // so a code added to Codes becomes selectable here automatically.
-            var opts = new System.Collections.Generic.List<string> { "Auto" };
+            var opts = new List<string> { "Auto" };
             opts.AddRange(Codes);
             Cfg = config.Bind("Language", "Language", "Auto",
                 new ConfigDescription("Language of this monster's in-game texts (its name when grabbed). Auto = the game's language (English if the game's language is not one of these).",
@@ -131,7 +132,7 @@ namespace Traqueur
         /// <summary>
         /// A value missing in the language's own table falls back to English.
         /// </summary>
-        internal static string Pick(System.Collections.Generic.Dictionary<string, string> t)
+        internal static string Pick(Dictionary<string, string> t)
         {
             string s;
             // An empty entry counts as missing. Every table must hold "en", or this lookup throws.
@@ -139,8 +140,8 @@ namespace Traqueur
         }
 
         // This monster's name, per language.
-        internal static readonly System.Collections.Generic.Dictionary<string, string> NameTable =
-            new System.Collections.Generic.Dictionary<string, string>
+        internal static readonly Dictionary<string, string> NameTable =
+            new Dictionary<string, string>
             {
                 { "en", "Stalker" },
                 { "fr", "Traqueur" },

@@ -118,8 +118,8 @@ namespace Traqueur
             // The normal's sign is not trusted, so both directions are tried. A landing counts
             // only on the mesh, within SpotHeight of the floor's height, and more than 0.9 m from
             // the edge.
-            foreach (float out_ in new[] { 1f, -1f })
-                if (NavMesh.SamplePosition(edge.position + into * (1.2f * out_), out NavMeshHit n, 0.5f, NavMesh.AllAreas)
+            foreach (float side in new[] { 1f, -1f })
+                if (NavMesh.SamplePosition(edge.position + into * (1.2f * side), out NavMeshHit n, 0.5f, NavMesh.AllAreas)
                     && Mathf.Abs(n.position.y - f.y) < SpotHeight
                     && (n.position - edge.position).magnitude > 0.9f)
                     return n.position;

@@ -37,7 +37,7 @@ namespace Traqueur
         private EnemyHealth health;
         private EnemyRigidbody erb;
         private Transform visuals, model, particles;
-        private readonly Dictionary<string, Transform> J = new Dictionary<string, Transform>();
+        private readonly Dictionary<string, Transform> joints = new Dictionary<string, Transform>();
         private MaterialPropertyBlock mpb;
         private readonly List<(Renderer r, int slot)> pits = new List<(Renderer, int)>();
         private Light pitLight;
@@ -92,7 +92,7 @@ namespace Traqueur
                 {
                     // Only names in ModelLayout.Parts are kept. A duplicate name keeps the last
                     // transform found.
-                    if (System.Array.IndexOf(ModelLayout.Parts, tr.name) >= 0) J[tr.name] = tr;
+                    if (System.Array.IndexOf(ModelLayout.Parts, tr.name) >= 0) joints[tr.name] = tr;
                 }
                 foreach (var r in model.GetComponentsInChildren<MeshRenderer>(true))
                 {
@@ -128,7 +128,7 @@ namespace Traqueur
             losMask = SemiFunc.LayerMaskGetVisionObstruct() & ~(selfMask & ~LayerMask.GetMask("Default"))
                       & ~LayerMask.GetMask("Player", "PhysGrabObject", "Enemy");
 
-            ready = model && erb && J.Count >= ModelLayout.Parts.Length;
+            ready = model && erb && joints.Count >= ModelLayout.Parts.Length;
             if (!ready) Plugin.Log.LogError("TraqueurAI: hierarchy incomplete, behaviour disabled.");
             All.Add(this);
         }
@@ -790,7 +790,7 @@ namespace Traqueur
         }
 
         // ---------------- Animation (every client, from synced vars) --------
-        private void P(string j, float x, float y = 0f, float z = 0f) { pose[j] = new Vector3(x, y, z); }
+        private void SetPose(string j, float x, float y = 0f, float z = 0f) { pose[j] = new Vector3(x, y, z); }
         private void Blend(string j, float x, float y, float z, float w)
         {
             pose[j] = Vector3.Lerp(pose.TryGetValue(j, out var cur) ? cur : Vector3.zero, new Vector3(x, y, z), w);
@@ -828,23 +828,22 @@ namespace Traqueur
                 float ph = walkPhase + LegPhase[i];
                 float fwd = -18f * walkAmt * Mathf.Sin(ph);                 // protract / retract
                 float lift = 22f * walkAmt * Mathf.Max(0f, Mathf.Cos(ph));  // swing lift
-                P("leg_" + Legs[i] + "_u", fwd, 0f, LegSide[i] * lift);
-                P("leg_" + Legs[i] + "_l", 0f, 0f, -LegSide[i] * lift * 0.5f);
+                SetPose("leg_" + Legs[i] + "_u", fwd, 0f, LegSide[i] * lift);
+                SetPose("leg_" + Legs[i] + "_l", 0f, 0f, -LegSide[i] * lift * 0.5f);
             }
             float breath = Mathf.Sin(t * 1.3f);
-            P("body", 4f * walkAmt, 0f, 2f * walkAmt * Mathf.Sin(walkPhase)); // pitch + bob
-            P("tail0", -6f, 14f * breath, 0f);
-            P("tail1", -4f, 18f * Mathf.Sin(t * 1.3f - 0.6f), 0f);
-            P("tail2", -2f, 22f * Mathf.Sin(t * 1.3f - 1.2f), 0f);
+            SetPose("body", 4f * walkAmt, 0f, 2f * walkAmt * Mathf.Sin(walkPhase)); // pitch + bob
+            SetPose("tail0", -6f, 14f * breath, 0f);
+            SetPose("tail1", -4f, 18f * Mathf.Sin(t * 1.3f - 0.6f), 0f);
+            SetPose("tail2", -2f, 22f * Mathf.Sin(t * 1.3f - 1.2f), 0f);
             mand = Mathf.Max(0f, mand - dt * 2f); // bite strike is brief
             float mandamt = 6f + 10f * Mathf.Abs(Mathf.Sin(t * 3f)) * 0.3f;
-            // walkAmtTarget drives the pit glow, not leg motion.
-            float headPitch = 10f, headYawT = 18f * Mathf.Sin(t * 0.9f), walkAmtTarget = 0.35f, squash = 0f, clickRate = 1f;
+            float headPitch = 10f, headYawT = 18f * Mathf.Sin(t * 0.9f), glowTarget = 0.35f, squash = 0f, clickRate = 1f;
 
             switch (state)
             {
                 case State.Spawn:
-                    walkAmtTarget = U.Smooth(0.5f, 2f, stateTime) * 0.6f;
+                    glowTarget = U.Smooth(0.5f, 2f, stateTime) * 0.6f;
                     clickRate = 0f;
                     break;
 
@@ -852,7 +851,7 @@ namespace Traqueur
                     break;
 
                 case State.Warn:
-                    walkAmtTarget = 0.35f + 1.6f * U.Smooth(0f, Plugin.CfgWarn.Value, stateTime);
+                    glowTarget = 0.35f + 1.6f * U.Smooth(0f, Plugin.CfgWarn.Value, stateTime);
                     clickRate = Mathf.Lerp(2f, 12f, Mathf.Clamp01(stateTime / Mathf.Max(0.1f, Plugin.CfgWarn.Value)));
                     headPitch = Mathf.Lerp(10f, -22f, U.Smooth(0f, 0.6f, stateTime));
                     headYawT = 0f;
@@ -861,7 +860,7 @@ namespace Traqueur
                     break;
 
                 case State.Scan:
-                    walkAmtTarget = 2.4f + 0.4f * Mathf.Sin(t * 20f);
+                    glowTarget = 2.4f + 0.4f * Mathf.Sin(t * 20f);
                     clickRate = 14f;
                     headPitch = -22f;
                     headYawT = 40f * Mathf.Sin(stateTime * 2.2f);
@@ -872,7 +871,7 @@ namespace Traqueur
                     break;
 
                 case State.Rush:
-                    walkAmtTarget = 1.6f;
+                    glowTarget = 1.6f;
                     clickRate = 6f;
                     headPitch = 18f;
                     headYawT = 0f;
@@ -881,7 +880,7 @@ namespace Traqueur
 
                 case State.Crouch:
                     // Coil down before the leap.
-                    walkAmtTarget = 2.4f;
+                    glowTarget = 2.4f;
                     clickRate = 0f;
                     squash = U.Smooth(0f, 0.25f, stateTime);
                     headPitch = 0f;
@@ -891,7 +890,7 @@ namespace Traqueur
 
                 case State.Leap:
                 {
-                    walkAmtTarget = 2.4f;
+                    glowTarget = 2.4f;
                     clickRate = 0f;
                     headPitch = -4f;
                     headYawT = 0f;
@@ -911,7 +910,7 @@ namespace Traqueur
                 }
 
                 case State.Pin:
-                    walkAmtTarget = 1.8f;
+                    glowTarget = 1.8f;
                     clickRate = 4f;
                     squash = 0.8f;
                     headYawT = 0f;
@@ -922,7 +921,7 @@ namespace Traqueur
                     break;
 
                 case State.Sniff:
-                    walkAmtTarget = 0.9f;
+                    glowTarget = 0.9f;
                     clickRate = 2f;
                     squash = 0.4f;
                     headPitch = 38f + 6f * Mathf.Sin(t * 14f);
@@ -930,7 +929,7 @@ namespace Traqueur
                     break;
 
                 case State.Stunned:
-                    walkAmtTarget = Mathf.PerlinNoise(t * 10f, 0f) > 0.5f ? 0.8f : 0.05f; // twitchy
+                    glowTarget = Mathf.PerlinNoise(t * 10f, 0f) > 0.5f ? 0.8f : 0.05f; // twitchy
                     clickRate = 0f;
                     squash = 0.9f;
                     headPitch = 30f + 12f * Mathf.Sin(t * 5f);
@@ -939,9 +938,9 @@ namespace Traqueur
             }
             mandamt = Mathf.Max(mandamt, 40f * mand);
             headYaw = U.Damp(headYaw, headYawT, 5f, dt);
-            P("head", headPitch, headYaw, 0f);
-            P("mand_l", 0f, -mandamt, 0f);
-            P("mand_r", 0f, mandamt, 0f);
+            SetPose("head", headPitch, headYaw, 0f);
+            SetPose("mand_l", 0f, -mandamt, 0f);
+            SetPose("mand_r", 0f, mandamt, 0f);
             // Upper legs splay out as the body squashes down.
             if (squash > 0f)
                 for (int i = 0; i < 4; i++)
@@ -952,13 +951,13 @@ namespace Traqueur
                     pose[j] = new Vector3(c.x, c.y, c.z - LegSide[i] * 20f * squash);
                 }
             foreach (var kv in pose)
-                if (J.TryGetValue(kv.Key, out var tr))
+                if (joints.TryGetValue(kv.Key, out var tr))
                     tr.localRotation = Quaternion.Euler(kv.Value);
             // Lower the model as the legs flex.
             model.localPosition = new Vector3(0f, -0.62f - 0.22f * squash, 0f);
 
             // Pit glow: HDR emission on the pit material slots.
-            glow = U.Damp(glow, walkAmtTarget, 10f, dt);
+            glow = U.Damp(glow, glowTarget, 10f, dt);
             var emission = new Color(1.2f, 0.45f, 0.15f) * glow;
             foreach (var (r, slot) in pits)
                 if (r)
@@ -976,7 +975,7 @@ namespace Traqueur
                 // clickRate, for example about 0.07 s in Scan.
                 float rate = state == State.Patrol ? Random.Range(0.8f, 1.4f) : clickRate;
                 clickTimer = state == State.Patrol ? Random.Range(0.6f, 1.3f) : 1f / rate;
-                Snd.Play(Sounds.Click, J["head"].position,
+                Snd.Play(Sounds.Click, joints["head"].position,
                     state == State.Scan || state == State.Warn ? 0.9f : 0.6f,
                     state == State.Scan ? 1.15f : 1f);
             }
